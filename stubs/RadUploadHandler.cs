@@ -11,9 +11,9 @@ namespace Telerik.Windows
 {
     public class RadUploadHandler : IHttpHandler
     {
-        public const string FileNameParameter = "FileName";
-        public const string PositionParameter = "Position";
-        public const string TargetFolderParameter = "TargetFolder";
+        private const string FileNameParameter = "FileName";
+        private const string PositionParameter = "Position";
+        private const string TargetFolderParameter = "TargetFolder";
 
         private HttpContext context;
 
@@ -27,17 +27,10 @@ namespace Telerik.Windows
             this.context = context;
             var fileName = Path.GetFileName(GetQueryParameter(FileNameParameter));
             var position = Convert.ToInt64(GetQueryParameter(PositionParameter));
-            var buffer = new byte[context.Request.ContentLength];
-            var contentLength = 0;
-            int read;
-            while (contentLength < buffer.Length
-                && (read = context.Request.InputStream.Read(buffer, contentLength, buffer.Length - contentLength)) > 0)
-            {
-                contentLength += read;
-            }
+            var buffer = context.Request.BinaryRead(context.Request.ContentLength);
 
             int savedBytes;
-            SaveChunkData(Path.Combine(GetTargetFolder(), fileName), position, buffer, contentLength, out savedBytes);
+            SaveChunkData(Path.Combine(GetTargetFolder(), fileName), position, buffer, buffer.Length, out savedBytes);
             context.Response.ContentType = "text/plain";
             context.Response.Write(savedBytes);
         }

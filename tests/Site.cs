@@ -25,17 +25,22 @@ public sealed class Site : IDisposable
 
         // nginx answers 502 until fastcgi-mono-server4 takes requests.
         var deadline = DateTime.UtcNow.AddMinutes(3);
-        while (true)
+        while (!Answers())
         {
-            try
-            {
-                if (client.GetAsync("").Result.StatusCode != HttpStatusCode.BadGateway) return;
-            }
-            catch (AggregateException) when (DateTime.UtcNow < deadline && !serve.HasExited)
-            {
-            }
             Assert.True(DateTime.UtcNow < deadline && !serve.HasExited, "The site did not start.");
             Thread.Sleep(500);
+        }
+    }
+
+    private bool Answers()
+    {
+        try
+        {
+            return client.GetAsync("").Result.StatusCode != HttpStatusCode.BadGateway;
+        }
+        catch (AggregateException)
+        {
+            return false;
         }
     }
 
