@@ -15,7 +15,7 @@ public class RadSilverlightUploadHandler : RadUploadHandler
     {
         var Result = base.GetTargetFolder();
         var CurrentUserID = GetQueryParameter("UserId");
-        if (!String.IsNullOrEmpty(CurrentUserID) && !Result.EndsWith(CurrentUserID))
+        if (!String.IsNullOrEmpty(CurrentUserID) && !Result.EndsWith(Path.DirectorySeparatorChar + CurrentUserID))
         {
             var UserFolder = Result + Path.DirectorySeparatorChar + CurrentUserID;
             // The user identifier comes from the query string and may contain ".." or separators;
