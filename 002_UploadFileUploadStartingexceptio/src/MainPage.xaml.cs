@@ -98,9 +98,9 @@ namespace Upload_FileUploadStarting_exception
                 ruAttachments.IsAutomaticUpload = true;
                 ruAttachments.OverwriteExistingFiles = true;
                 ruAttachments.IsPauseEnabled = false;
-                // This assignment runs after the one from UploadServiceUrl above, so the uploader
-                // ends up with this fixed path.
-                ruAttachments.UploadServiceUrl = "../RadSilverlightUploadHandler.ashx";
+                // The uploader ends up with UploadServiceUrl, by default
+                // "../RadSilverlightUploadHandler.ashx".
+                ruAttachments.UploadServiceUrl = this.UploadServiceUrl;
                 ruAttachments.FileUploadStarting += new EventHandler<FileUploadStartingEventArgs>(ruAttachments_FileUploadStarting);
                 ruAttachments.UploadStarted += new UploadStartedEventHandler(ruAttachments_UploadStarted);
                 ruAttachments.UploadFinished += new RoutedEventHandler(ruAttachments_UploadFinished);
