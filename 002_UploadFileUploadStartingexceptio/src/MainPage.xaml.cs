@@ -28,11 +28,11 @@ namespace Upload_FileUploadStarting_exception
         private string strSelectedFileName = string.Empty;
 
         /// <summary>
-        /// Static, so every MainPage instance shares this one uploader and its Items collection.
+        /// Each MainPage instance has its own uploader and Items collection.
         /// Handlers attached on Loaded must be detached on Unloaded, or repeated loads would stack
         /// handlers and each event would fire more than once per page.
         /// </summary>
-        private static RadUpload ruAttachments = new RadUpload();
+        private RadUpload ruAttachments = new RadUpload();
         
         private OpenFileDialog dialog = new OpenFileDialog();
 
@@ -198,8 +198,8 @@ namespace Upload_FileUploadStarting_exception
         {
             try
             {
-                //tell the progress bar how to move from its current value... 
-                pb.Value += ruAttachments.CurrentSession.CurrentFileProgress;
+                //set the progress bar to the current file's progress... 
+                pb.Value = ruAttachments.CurrentSession.CurrentFileProgress;
 
                 //compute completion percentage...
                 int percentcomplete = Math.Max(0, Math.Min(100, System.Convert.ToInt32(((pb.Value / (pb.Maximum - pb.Minimum) * 100)))));
@@ -278,7 +278,7 @@ namespace Upload_FileUploadStarting_exception
                         {
                             for (int i = 0; i < lstFiles.SelectedItems.Count; i++)
                             {
-                                for (int j = 0; j < ruAttachments.Items.Count; j++)
+                                for (int j = ruAttachments.Items.Count - 1; j >= 0; j--)
                                 {
                                     RadUploadItem item = ruAttachments.Items[j] as RadUploadItem;
                                     if (item != null)
@@ -291,7 +291,7 @@ namespace Upload_FileUploadStarting_exception
                                         {
                                             FilesMarkedForDeletion.Add(lstFiles.SelectedItems[i].ToString());
 
-                                            // The matching item is removed from the shared
+                                            // The matching item is removed from the page's
                                             // uploader collection, so it drops out of the rebuild
                                             // below.
                                             ruAttachments.Items.Remove(item);
