@@ -4,7 +4,7 @@
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 port=${1:-8080}
-dotnet build "$here/001_part" -nologo -v quiet
+dotnet build "$here/RadSilverlightUploadHandler" -nologo -v quiet
 run=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
 sed -e "s|@PORT@|$port|; s|@SITE@|$here/site|; s|@SOCKET@|$run/fastcgi.sock|" "$here/nginx.conf" > "$run/nginx.conf"
