@@ -84,11 +84,10 @@ namespace Upload_FileUploadStarting_exception
             {
                 ruAttachments.UploadServiceUrl = this.UploadServiceUrl;
                 // Kilobytes to bytes. The default 3072 KB gives 3,145,728 bytes. The multiply is
-                // done in int before the cast, so values above about 2,097,151 KB overflow.
-                ruAttachments.MaxFileSize = (long)(this.MaxFileSizeInKilobytes * 1024);
-                // The default 10240 KB gives 10,485,760 bytes, with the same int arithmetic before
-                // the cast.
-                ruAttachments.MaxUploadSize = (long)(this.MaxUploadSizeInKilobytes * 1024);
+                // done in int, so values above about 2,097,151 KB overflow.
+                ruAttachments.MaxFileSize = this.MaxFileSizeInKilobytes * 1024;
+                // The default 10240 KB gives 10,485,760 bytes, with the same int arithmetic.
+                ruAttachments.MaxUploadSize = this.MaxUploadSizeInKilobytes * 1024;
                 ruAttachments.Filter = this.FileFilter;
                 // UploadDestination is read once here at load. Changes to UploadType made after
                 // loading do not reach the uploader.
