@@ -97,9 +97,6 @@ namespace Upload_FileUploadStarting_exception
                 ruAttachments.IsAutomaticUpload = true;
                 ruAttachments.OverwriteExistingFiles = true;
                 ruAttachments.IsPauseEnabled = false;
-                // The uploader ends up with UploadServiceUrl, by default
-                // "../RadSilverlightUploadHandler.ashx".
-                ruAttachments.UploadServiceUrl = this.UploadServiceUrl;
                 ruAttachments.FileUploadStarting += new EventHandler<FileUploadStartingEventArgs>(ruAttachments_FileUploadStarting);
                 ruAttachments.UploadStarted += new UploadStartedEventHandler(ruAttachments_UploadStarted);
                 ruAttachments.UploadFinished += new RoutedEventHandler(ruAttachments_UploadFinished);
